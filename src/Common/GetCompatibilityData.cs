@@ -75,7 +75,7 @@ namespace ATV71SystemCommonServices.Common
                 }
 
                 // Each entry adds eight hex characters: four for the key and four for the value.
-                foreach (KeyValuePair<int, string> dicoLine in LoaderSetTopology._DicoCompatibilityAttributes)
+                foreach (KeyValuePair<int, string> dicoLine in LoaderConfigureDevices._DicoCompatibilityAttributes)
                 {
                     int index = dicoLine.Key;
                     string pathValue = dicoLine.Value;
@@ -83,7 +83,7 @@ namespace ATV71SystemCommonServices.Common
                     IAttribute att = null;
                     // PRT paths are read from the sub-device's parameter model; every other path
                     // comes from the system device.
-                    if (pathValue.Contains(LoaderSetTopology._PRT))
+                    if (pathValue.Contains(LoaderConfigureDevices._PRT))
                     {
                         att = deviceBrick.ParametersManager.GetAttribute(pathValue);
                     }

@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using ArchitectureLayer.Architecture.Attributes;
-using ArchitectureLayer.Messages;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
-using Tools.Messages.Errors;
-using Tools.Messages.Warnings;
 using ATV71Dtm.Drive.DeviceServices.Common.Connect;
 using ATV71Dtm.Drive.DeviceServices.Common.Tools;
 using ParametersManager.Architecture;
 using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Parameters;
-using DD.SysDev.Functions.Constants;
 
 namespace ATV71SystemCommonServices.CommonIdentification
 {

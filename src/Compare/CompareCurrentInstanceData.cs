@@ -5,7 +5,6 @@ using System.Xml;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
 using ParametersManager.Valorizations;
-using Tools.Log.Tracabilites;
 using Tools.Xml;
 using ParametersManager.Valorizations.Groups;
 using ATV71Dtm.Drive.DeviceServices.Common.Tools;

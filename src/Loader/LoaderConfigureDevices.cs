@@ -13,9 +13,7 @@ using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
-using ParametersManager.Valorizations.Typings;
 using ParametersManager.Valorizations.Configurations;
-using ParametersManager.Valorizations.PMNavigations;
 
 using Ps2ParametersManager;
 
@@ -60,6 +58,20 @@ namespace ATV71SystemCommonServices.Loader
         public const string _C1CT = "C1CT";
         public const string _NCV = "NCV";
         public const string _VCAL = "VCAL";
+
+        /// <summary>
+        /// Index and attribute path of each compatibility value that GetCompatibilityData reads: PRT
+        /// from the drive's parameters, the others from the topology of the system device.
+        /// </summary>
+        public static readonly Dictionary<int, string> _DicoCompatibilityAttributes = new Dictionary<int, string>
+        {
+            { 1, string.Format(_Parameter_Path, _PRT) },
+            { 2, string.Format(_Topology_Path, _TBHT) },
+            { 3, string.Format(_Topology_Path, _VFD) },
+            { 4, string.Format(_Topology_Path, _C1CT) },
+            { 5, string.Format(_Topology_Path, _NCV) },
+            { 6, string.Format(_Topology_Path, _VCAL) }
+        };
 
         readonly IDeviceBrick systemDevice;
         /// <summary>

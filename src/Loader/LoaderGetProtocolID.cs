@@ -1,6 +1,5 @@
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
-using Tools.Log.Tracabilites;
 
 namespace ATV71SystemCommonServices.Loader
 {

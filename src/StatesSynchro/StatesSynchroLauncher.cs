@@ -2,7 +2,6 @@ using ATV71Dtm.Drive.DeviceServices.Common.Connect;
 using ArchitectureLayer.Architecture.Attributes;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
-using DD.SysDev.Functions.Constants;
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using System.Globalization;
