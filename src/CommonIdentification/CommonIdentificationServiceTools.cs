@@ -186,6 +186,20 @@ namespace ATV71SystemCommonServices.CommonIdentification
 			return isSucceeded;
 		}
 
+		/// <summary>
+		/// Locks the drive, reads its reference, commercial reference and firmware version, then
+		/// unlocks it; null when the lock or the read fails.
+		/// </summary>
+		internal string[] ZallanexIdentification()
+		{
+			string[] identification = null;
+			if (LockDevice()) {
+				identification = CommunicationServiceTools.ReadDeviceIdentification();
+				UnlockDevice();
+			}
+			return (identification != null && identification.Length == _zallanexIdentificationReturnTableLength) ? identification : null;
+		}
+
 		internal bool LockDevice()
 		{
 			return CommunicationServiceTools.LockDevice(LockStates.DeltaReading);
