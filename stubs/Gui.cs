@@ -3,7 +3,6 @@
 // (or in the STUB_DIALOG_CLICKS variable, comma separated) are clicked for the user once it shows.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using ArchitectureLayer.Architecture;
@@ -44,7 +43,6 @@ namespace GUILibraryInterfaces.DialogBox
         public PropertyModel PSWidgetIdentifer { get { return widgetIdentifier; } }
         public bool ShowTitleBar { get; set; }
         public object Result { get; protected set; }
-        public object[] UserData { get; private set; }
 
         public virtual void BuildLayout(string context)
         {
@@ -52,7 +50,6 @@ namespace GUILibraryInterfaces.DialogBox
 
         public virtual void SetUserData(params object[] userData)
         {
-            UserData = userData;
         }
 
         public void CloseDialogBox()

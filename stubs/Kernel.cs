@@ -193,9 +193,6 @@ namespace ArchitectureLayer.Architecture.Attributes
     {
         public DefaultServiceAttribute(bool isDefault)
         {
-            IsDefault = isDefault;
         }
-
-        public bool IsDefault { get; private set; }
     }
 }
