@@ -65,14 +65,15 @@ namespace StandIn
             return Protocol;
         }
 
-        /// <summary>timeout="true" answers yes at once, timeout="N" after N answers of no.</summary>
+        /// <summary>timeout="true" answers yes at once, timeout="N" after N answers of no, and yes from then on.</summary>
         public bool IsInTimeout()
         {
-            if (answersBeforeTimeout < 0)
+            if (answersBeforeTimeout <= 0)
             {
-                return false;
+                return answersBeforeTimeout == 0;
             }
-            return answersBeforeTimeout-- <= 0;
+            answersBeforeTimeout--;
+            return false;
         }
     }
 
