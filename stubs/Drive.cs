@@ -210,11 +210,9 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
         {
             public UmasFileDescriptor(string name, byte idType, byte idSubType, byte idVersion, byte idSubVersion)
             {
-                Name = name;
                 Ids = string.Join(".", new[] { idType, idSubType, idVersion, idSubVersion });
             }
 
-            public string Name { get; private set; }
             internal string Ids { get; private set; }
             public byte[] Content { get; set; }
         }
