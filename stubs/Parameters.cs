@@ -261,27 +261,33 @@ namespace StandIn
             return group;
         }
 
+        /// <summary>Files are kept per configuration: the given one, else the active one.</summary>
+        private string FileKey(string name, string version, string configuration = null)
+        {
+            return (configuration ?? Active ?? string.Empty) + "|" + name + "|" + version;
+        }
+
         internal void StoreFile(string configuration, string name, string version, byte[] content)
         {
-            files[configuration + "|" + name + "|" + version] = content;
+            files[FileKey(name, version, configuration)] = content;
         }
 
         public void SetFileContent(string name, string version, byte[] content)
         {
-            StoreFile(Active ?? string.Empty, name, version, content);
+            files[FileKey(name, version)] = content;
             brick.kernel.Print(string.Format("file {0}|{1}|CFG#{2} {3} {4} = {5}", brick.Path, Path, Active, name, version,
                 DD.SysDev.System.HexaTool.ByteArrayToHexaString(content)));
         }
 
         public bool FileExists(string name, string version)
         {
-            return files.ContainsKey((Active ?? string.Empty) + "|" + name + "|" + version);
+            return files.ContainsKey(FileKey(name, version));
         }
 
         public byte[] GetFileContent(string name, string version)
         {
             byte[] content;
-            files.TryGetValue((Active ?? string.Empty) + "|" + name + "|" + version, out content);
+            files.TryGetValue(FileKey(name, version), out content);
             return content;
         }
     }
