@@ -7,6 +7,9 @@ using System.Xml.Linq;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
 
+// The dialogs of two test classes must not be shown at once from two threads under Mono.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     internal class Host
