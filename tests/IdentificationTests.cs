@@ -22,12 +22,13 @@ namespace Tests
             register.SetAttributeValue("value", value);
         }
 
-        private static void CardIdentification(XElement d, int cardType, string text)
+        /// <summary>Slot 1 or 2: the registers of slot 2 stand 40 above those of slot 1.</summary>
+        private static void CardIdentification(XElement d, int cardType, string text, int slot = 1)
         {
-            Register(d, 3601, cardType);
+            Register(d, 3601 + 40 * (slot - 1), cardType);
             for (int i = 0; i < text.Length; i++)
             {
-                Register(d, 3626 + i, text[i]);
+                Register(d, 3626 + 40 * (slot - 1) + i, text[i]);
             }
         }
 
@@ -110,10 +111,11 @@ namespace Tests
         }
 
         [Fact]
-        public void MissingRegisterSkipsTheComparison()
+        public void MissingRegisterIsAMismatchWithItsKey()
         {
             Host host = new Host(d => d.Element("drive").Elements("register").First(r => (int)r.Attribute("address") == 3301).Remove());
-            Assert.Equal(new object[] { true, true }, host.Run("CheckPhysicalTopology"));
+            Assert.Equal(new object[] { false, true }, host.Run("CheckPhysicalTopology"));
+            Assert.Contains(Mismatch + " (SPN)", host.Printed.ToString());
             Assert.Equal(new[] { "False", "NONE", "NUTRAL" }, Modes(host));
         }
 
@@ -142,12 +144,25 @@ namespace Tests
             Host host = new Host(d =>
             {
                 CardIdentification(d, 10, "FIP301");
-                Register(d, 3641, 10);
+                CardIdentification(d, 10, "FIP301", 2);
                 Host.Find(d, "RsxOB1_Current").Descendants("atb").First().SetAttributeValue("value", 1010);
                 Host.Find(d, "RsxOB2_Current").Descendants("atb").First().SetAttributeValue("value", 10);
             });
             Assert.Equal(new object[] { false, true }, host.Run("CheckPhysicalTopology"));
             Assert.Contains(Mismatch + " (O2CT)", host.Printed.ToString());
+        }
+
+        [Fact]
+        public void SecondSlotCardIsIdentifiedFromItsOwnRegisters()
+        {
+            Host host = new Host(d =>
+            {
+                CardIdentification(d, 10, "FIP301");
+                CardIdentification(d, 10, "FIP311", 2);
+                Host.Find(d, "RsxOB1_Current").Descendants("atb").First().SetAttributeValue("value", 1010);
+                Host.Find(d, "RsxOB2_Current").Descendants("atb").First().SetAttributeValue("value", 10);
+            });
+            Assert.Equal(new object[] { true, true }, host.Run("CheckPhysicalTopology"));
         }
 
         [Fact]

@@ -154,7 +154,8 @@ namespace ATV71SystemCommonServices.CommonIdentification
 
         /// <summary>
         /// Dictionary order gives character order. Registers 3626 to 3631 build the six-character
-        /// string compared in TestCompatibilityData.
+        /// string compared in TestCompatibilityData for slot 1; slot 2's registers stand as far
+        /// above them as its card type register stands above slot 1's.
         /// </summary>
         private Dictionary<OptionCardIdentificationEnum, sAddressPath> OptionCardIdentificationTable = new Dictionary<OptionCardIdentificationEnum, sAddressPath>()
         {
@@ -260,14 +261,15 @@ namespace ATV71SystemCommonServices.CommonIdentification
         }
 
         /// <summary>
-        /// Reads every item from the drive and the model. If any drive read fails, it reports
-        /// success with key NCV and sets no compatibility mode.
+        /// Reads every item from the drive and the model. If any drive read fails, it reports a
+        /// mismatch with the key of that item and sets no compatibility mode.
         /// </summary>
         private KeyValuePair<TopologyEnum, bool> CompareDriveToDeviceTopo()
         {
             KeyValuePair<TopologyEnum, bool> resultValue;
 
             bool  isSuccessFromRemoteDrive = true;
+            TopologyEnum unreadKey = TopologyEnum.NCV;
 
 
             //----- Firmware Compatibility: NOTE THE ORDER OF THESE CALLS, DO NOT CHANGE UNLESS SURE
@@ -279,6 +281,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                 isSuccessFromRemoteDrive = isSuccessFromRemoteDrive && LoadParameterFromLocalDevice(pair.Key);
                 if (!isSuccessFromRemoteDrive)
                 {
+                    unreadKey = pair.Key;
                     break; //sortie du foreach
                 }
                   
@@ -298,7 +301,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
             }
             else
             {
-                resultValue = new KeyValuePair<TopologyEnum, bool>(TopologyEnum.NCV,true); // par defaut
+                resultValue = new KeyValuePair<TopologyEnum, bool>(unreadKey, false);
             }
 
             return resultValue;
@@ -387,7 +390,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                         StringBuilder identification = new StringBuilder();
                         foreach (KeyValuePair<OptionCardIdentificationEnum, sAddressPath> card in OptionCardIdentificationTable)
                         {
-                            ushort temp = (ushort)ReadParameter(card.Value.address);
+                            ushort temp = (ushort)ReadParameter((ushort)(card.Value.address + pair.Value.address - topologyTable[TopologyEnum.O1CT].address));
                             // Each register's low 16 bits become one UTF-16 char. A null read
                             // throws on unboxing and ends in DoExecute's catch.
                             identification = identification.Append((char)temp);
