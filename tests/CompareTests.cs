@@ -22,6 +22,25 @@ namespace Tests
             Host.Find(description, id).SetAttributeValue("value", value);
         }
 
+        private static string Without(string saved, string element, string id)
+        {
+            XElement document = XElement.Parse(saved);
+            document.Descendants(element).Where(e => (string)e.Attribute("id") == id).Remove();
+            return document.ToString();
+        }
+
+        [Fact]
+        public void InstanceDataHoldsEverySubDevice()
+        {
+            string saved = Saved(d =>
+            {
+                XElement second = new XElement(Host.Find(d, "Drive"));
+                second.SetAttributeValue("id", "Drive2");
+                d.Element("system").Add(second);
+            });
+            Assert.Equal(new[] { "Drive", "Drive2" }, XElement.Parse(saved).Elements("device").Select(e => (string)e.Attribute("id")));
+        }
+
         [Fact]
         public void ProjectCompareMarksDifferencesWithDisplayedSavedValues()
         {
@@ -108,6 +127,28 @@ namespace Tests
             Assert.Equal("140", host.Value(Option + "IPC1|ATB#CompareValue"));
             Assert.Equal("True", host.Value(Option + "IPC2|ATB#IsDifferentFromValue"));
             Assert.Equal("160", host.Value(Option + "IPC2|ATB#CompareValue"));
+        }
+
+        [Fact]
+        public void SubDeviceParameterMissingFromTheDocumentIsLeftAsItIs()
+        {
+            string saved = Without(Saved(d => Set(d, "IPC1", "140")), "parameter", "IPC2");
+            Host host = new Host();
+
+            Assert.Equal(new object[] { false }, host.Run(Service, saved, "PROJECT_COMPARE", "Saved"));
+            Assert.Equal("140", host.Value(Option + "IPC1|ATB#CompareValue"));
+            Assert.DoesNotContain("RsxOB1#DeviceModule.CD.ParameterModel|MDL#OptionParameters|CFG#Conf|PRM#IPC2", host.Printed.ToString());
+        }
+
+        [Fact]
+        public void DocumentWithoutTheComparedConfigurationComparesNothing()
+        {
+            string saved = Saved(d => Set(d, "HSP", "40"));
+            Host host = new Host();
+
+            Assert.Equal(new object[] { true }, host.Run(Service, Without(saved, "configuration", "Conf0"), "PROJECT_COMPARE", "Saved"));
+            Assert.Equal(new object[] { true }, host.Run(Service, Without(saved, "configuration", "Conf1"), "DOWNLOAD_COMPARE", "Saved"));
+            Assert.DoesNotContain("PRM#", host.Printed.ToString());
         }
 
         [Fact]

@@ -200,6 +200,11 @@ namespace ATV71SystemCommonServices.src.Compare
                 {
                     // This is an absolute path, so the document root must be the device element.
                     XmlNode configuration = compareObject.SelectSingleNode("/device/configuration[@id='" + chosenConfiguration + "']");
+                    // A document without the chosen configuration has nothing to compare.
+                    if (configuration == null)
+                    {
+                        return retVal;
+                    }
                     string configId = configuration.Attributes["id"].Value;
                     foreach (ParametersManager.Valorizations.Parameters.IParameter param in subDeviceParameters)
                     {
@@ -213,6 +218,11 @@ namespace ATV71SystemCommonServices.src.Compare
                                 if (!String.IsNullOrEmpty(parameterMnemo))
                                 {
                                     XmlNode compareParam = configuration.SelectSingleNode("parameter[@id='" + parameterMnemo + "']");
+                                    // A parameter the document does not hold is left as it is.
+                                    if (compareParam == null)
+                                    {
+                                        continue;
+                                    }
                                     string comparedValue = compareParam.Attributes["value"].Value;
                                     ParametersManager.Valorizations.Attributes.IAttribute parameterIsDifferentFromValueAtt = param.GetAttribute(ISDIFFERENT_FROM_VALUE_ATT_NAME);
                                     if (parameterIsDifferentFromValueAtt != null)
@@ -298,7 +308,8 @@ namespace ATV71SystemCommonServices.src.Compare
                 }
 
 
-                if (pmConfiguration != null)
+                // A document without the chosen configuration has nothing to compare.
+                if (pmConfiguration != null && configuration != null)
                 {
                     foreach (XmlNode compareParam in configuration.ChildNodes)
                     {

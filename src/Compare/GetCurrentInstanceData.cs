@@ -67,9 +67,8 @@ namespace ATV71SystemCommonServices.src.Compare
 
                 foreach (IDeviceBrick device in this.systemDevice.SubDevices.Values)
                 {
-                    // Each pass overwrites the previous one, so only the last sub-device ends up
-                    // in the output.
-                    instanceData = GetInstanceData(device);
+                    // Each pass adds the device element of one sub-device.
+                    instanceData += GetInstanceData(device);
                 }
 
                 XmlDocument instanceDeviceXMLDoc = new System.Xml.XmlDocument();
@@ -85,15 +84,18 @@ namespace ATV71SystemCommonServices.src.Compare
                 if (!string.IsNullOrEmpty(instanceData))
                 {
                     XmlDocument deviceDocument = new XmlDocument();
-                    // instanceData comes from GetInstanceData, so it is always a single "device"
-                    // root element.
-                    deviceDocument.LoadXml(instanceData);
+                    // instanceData comes from GetInstanceData, so it is one "device" element a
+                    // sub-device, read under a root element of its own.
+                    deviceDocument.LoadXml("<DTM>" + instanceData + "</DTM>");
 
-                    // A node has to be imported before it can be appended to a different
-                    // XmlDocument.
-                    XmlNode importedDeviceNode = instanceDeviceXMLDoc.ImportNode(deviceDocument.DocumentElement, true);
+                    foreach (XmlNode deviceNode in deviceDocument.DocumentElement.ChildNodes)
+                    {
+                        // A node has to be imported before it can be appended to a different
+                        // XmlDocument.
+                        XmlNode importedDeviceNode = instanceDeviceXMLDoc.ImportNode(deviceNode, true);
 
-                    newElem.AppendChild(importedDeviceNode);
+                        newElem.AppendChild(importedDeviceNode);
+                    }
                 }
 
                 dataToReturn[0] = instanceDeviceXMLDoc.InnerXml;
