@@ -137,6 +137,17 @@ namespace Tests
         }
 
         [Fact]
+        public void SiuOutsideThePs2ModelIsWrittenAfterTheWarningWithoutSiue()
+        {
+            Host host = Answering("OK", new Host(d => Host.Find(d, "Drive_New").AddBeforeSelf(new XElement("cfg", new XAttribute("id", "Own"),
+                XElement.Parse("<prm id=\"SIU\" value=\"0\" enum=\"0:No;1:Yes\" />")))));
+            Assert.Equal(true, Run(host, PMServicesType.psServiceWriteValue, SystemOwn + "SIU", "1"));
+            Assert.Contains("dialog FactorySettingSafetyWarningForSIU", host.Printed.ToString());
+            Assert.Equal("1", host.Value(SystemOwn + "SIU|ATB#Value"));
+            Assert.Equal("0", host.Value(Drive + "SIUE|ATB#Value"));
+        }
+
+        [Fact]
         public void SiuWarningCancelledWritesNothing()
         {
             Host host = Answering("Cancel");

@@ -256,8 +256,8 @@ namespace ATV71SystemCommonServices.ParametersManagerTools
 				// its own.
 				if ((null != parent) && (0 == string.Compare(parent.Id, "SIU")))
 				{
-					// pmPort is passed even when null; DisplayWarningForSIU dereferences it after
-					// the dialog is confirmed.
+					// pmPort is passed even when null; DisplayWarningForSIU then writes no SIUE
+					// after the dialog is confirmed.
 					if (!DisplayWarningForSIU(pmPort, newEditModeValue))
 					{
 						return false;
@@ -295,9 +295,9 @@ namespace ATV71SystemCommonServices.ParametersManagerTools
 				return false;
 			}
 
-			// After confirmation the same real value is also written to the SIUE parameter in RAM,
-			// before the SIU write itself.
-			IParameter syntheticParam = pmPort.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#SIUE") as IParameter;
+			// After confirmation the same real value is also written to the SIUE parameter in RAM
+			// of the PS2 model, before the SIU write itself.
+			IParameter syntheticParam = (null != pmPort) ? pmPort.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#SIUE") as IParameter : null;
 			if (null != syntheticParam) {
 				syntheticParam.GetAttribute(ATTRIB_VALUE).ChangeFromString(this, newEditModeValue);
 			}
