@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
+using ArchitectureLayer.Architecture;
+using ArchitectureLayer.Services;
 using DD.SysDev.System;
 using Xunit;
 
@@ -108,6 +111,19 @@ namespace Tests
 
             Assert.Equal(new object[] { "ETH1,ETH2" }, host.Run("GetModbusTCPChannels"));
             Assert.Equal(new object[] { string.Empty }, new Host().Run("GetModbusTCPChannels"));
+        }
+
+        private class NoDevice : IServiceOwner
+        {
+            public IKernel Kernel { get; set; }
+        }
+
+        [Fact]
+        public void ModbusTcpChannelsOfAnOwnerThatIsNoDeviceAreEmpty()
+        {
+            Type type = typeof(ATV71SystemCommonServices.Loader.LoaderGetProtocolID).Assembly.GetType("ATV71SystemCommonServices.ProcessChannel.ATV71GetModbusTCPChannels");
+            object service = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { new NoDevice { Kernel = new Host().Kernel } }, null);
+            Assert.Equal(new object[] { string.Empty }, ((SynchronousService)service).Execute());
         }
     }
 }

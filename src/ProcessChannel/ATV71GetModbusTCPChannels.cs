@@ -33,7 +33,7 @@ namespace ATV71SystemCommonServices.ProcessChannel
         public ATV71GetModbusTCPChannels(IServiceOwner serviceOwner)
             : base(serviceOwner)
         {
-            this.systemDevice = (IDeviceBrick)serviceOwner;
+            this.systemDevice = serviceOwner as IDeviceBrick;
         }
 
         //====================================================================
