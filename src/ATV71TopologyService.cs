@@ -4,15 +4,9 @@ using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
 using DD.SysDev.System;
 using ParametersManager.Valorizations;
-using System.Collections.Generic;
-using ArchitectureLayer.Services;
-using DD.SysDev.Architecture;
 using DD.SysDev;
-using DD.SysDev.System;
 using ParametersManager.Valorizations.Attributes;
 using System.Text;
-
-using DD.SysDev.System;
 
 namespace ATV71SystemCommonServices
 {
