@@ -95,7 +95,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
 
                         if (zallanexProductReference != null)
                         {
-                            if (zallanexProductReference.Length == 3)
+                            if (zallanexProductReference.Length == CommonIdentificationServiceTools._ZallanexIdentificationReturnTableLength)
                             {
                                 string productReference = zallanexProductReference[0];
                                 string brandName = zallanexProductReference[1];

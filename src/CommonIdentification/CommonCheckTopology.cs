@@ -320,26 +320,26 @@ namespace ATV71SystemCommonServices.CommonIdentification
 
 
                 ParametersManagerBrick parametersManager = kernel.ElementsProvider.GetElement(string.Format(EXTRADATAPM, kernel.DomainId)) as ParametersManagerBrick;
-                IAttribute DowngradedComPath = parametersManager.GetElement(DOWNGRADEDCOMPATH) as IAttribute;
-                DowngradedComPath.ChangeFrom(this, false);
-                IAttribute DowngradedModePath = parametersManager.GetElement(DOWNGRADEDMODEPATH) as IAttribute;
-                DowngradedModePath.ChangeFromString(this, _NONE_MODE);
-                IAttribute CompatibilityModePath = parametersManager.GetElement(COMPATIBILITYMODEPATH) as IAttribute;
-                CompatibilityModePath.ChangeFromString(this, _NUTRAL_CMPT_MODE);
+                IAttribute downgradedComAttribute = parametersManager.GetElement(DOWNGRADEDCOMPATH) as IAttribute;
+                downgradedComAttribute.ChangeFrom(this, false);
+                IAttribute downgradedModeAttribute = parametersManager.GetElement(DOWNGRADEDMODEPATH) as IAttribute;
+                downgradedModeAttribute.ChangeFromString(this, _NONE_MODE);
+                IAttribute compatibilityModeAttribute = parametersManager.GetElement(COMPATIBILITYMODEPATH) as IAttribute;
+                compatibilityModeAttribute.ChangeFromString(this, _NUTRAL_CMPT_MODE);
 
-                DowngradedComPath.ChangeFrom(this, true);
+                downgradedComAttribute.ChangeFrom(this, true);
 
                 // Model VGP newer than drive VGP: drive-less. Example: local 5, remote 3 gives
                 // DRIVE_LESS. If the model VFD is also above 3, compatibility becomes
                 // DEVICE_INCONSISTENT.
                 if (topologyTable[TopologyEnum.VGP].localDeviceValue > topologyTable[TopologyEnum.VGP].remoteDriveValue)
                 {
-                    DowngradedModePath.ChangeFromString(this, _DRIVE_LESS_MODE);
-                    CompatibilityModePath.ChangeFromString(this, _DRIVE_LESS_CMPT_MODE);
+                    downgradedModeAttribute.ChangeFromString(this, _DRIVE_LESS_MODE);
+                    compatibilityModeAttribute.ChangeFromString(this, _DRIVE_LESS_CMPT_MODE);
 
                     if (topologyTable[TopologyEnum.VFD].localDeviceValue > topologyTable[TopologyEnum.VGP].remoteDriveValue)
                     {
-                        CompatibilityModePath.ChangeFromString(this, _DEVICE_INCONST_CMPT_MODE);
+                        compatibilityModeAttribute.ChangeFromString(this, _DEVICE_INCONST_CMPT_MODE);
                     }
                 }
 
@@ -350,18 +350,18 @@ namespace ATV71SystemCommonServices.CommonIdentification
 
                 else if (topologyTable[TopologyEnum.VGP].localDeviceValue < topologyTable[TopologyEnum.VFD].remoteDriveValue)
                 {
-                    DowngradedModePath.ChangeFromString(this, _DOWNLOAD_ONLY_MODE);
+                    downgradedModeAttribute.ChangeFromString(this, _DOWNLOAD_ONLY_MODE);
 
                     if (topologyTable[TopologyEnum.VGP].remoteDriveValue > topologyTable[TopologyEnum.VGP].localDeviceValue)
                     {
-                        CompatibilityModePath.ChangeFromString(this, _DRIVE_INCONST_CMPT_MODE);
+                        compatibilityModeAttribute.ChangeFromString(this, _DRIVE_INCONST_CMPT_MODE);
                     }
 
                 }
                 else if (topologyTable[TopologyEnum.VGP].localDeviceValue < topologyTable[TopologyEnum.VGP].remoteDriveValue && topologyTable[TopologyEnum.VGP].localDeviceValue >= topologyTable[TopologyEnum.VFD].remoteDriveValue)
                 {
-                    DowngradedModePath.ChangeFromString(this, _DRIVE_SUP_MODE);
-                    CompatibilityModePath.ChangeFromString(this, _DRIVE_SUP_MODE);
+                    downgradedModeAttribute.ChangeFromString(this, _DRIVE_SUP_MODE);
+                    compatibilityModeAttribute.ChangeFromString(this, _DRIVE_SUP_MODE);
                 }
 
             }
@@ -376,7 +376,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
         {
             // Defaults to a match. VGP and VFD are skipped here because their differences are
             // handled as compatibility modes, not mismatches.
-            KeyValuePair<TopologyEnum, bool> resultValue = new KeyValuePair<TopologyEnum, bool>(TopologyEnum.NCV, true); ;
+            KeyValuePair<TopologyEnum, bool> resultValue = new KeyValuePair<TopologyEnum, bool>(TopologyEnum.NCV, true);
             foreach (KeyValuePair<TopologyEnum, sAddressPath> pair in topologyTable)
             {
                 //test l'egalite de tout les ATB sauf VGP et VFD
@@ -393,7 +393,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
                             ushort temp = (ushort)ReadParameter((ushort)(card.Value.address + pair.Value.address - topologyTable[TopologyEnum.O1CT].address));
                             // Each register's low 16 bits become one UTF-16 char. A null read
                             // throws on unboxing and ends in DoExecute's catch.
-                            identification = identification.Append((char)temp);
+                            identification.Append((char)temp);
                         }
 
                         if (identification.ToString().Equals("FIP301") && pair.Value.localDeviceValue == 1010)

@@ -143,7 +143,7 @@ namespace ATV71SystemCommonServices.CommonIdentification
 		}
 		#endregion
 
-		#region Containers
+		#region Constructors
 
 		public CommonIdentificationServiceTools(
 			IDeviceBrick serviceOwner
