@@ -120,7 +120,7 @@ namespace ATV71SystemCommonServices.src.Compare
             newElemDevice.Attributes.Append(attribute);
             instanceDeviceXMLDoc.AppendChild(newElemDevice);
 
-            XmlAttribute attribute2 = null;
+            XmlAttribute valueAttribute = null;
             IList<IModel> models = device.ParametersManager.GetModels();
 
             foreach (string configId in configMnemo)
@@ -146,20 +146,20 @@ namespace ATV71SystemCommonServices.src.Compare
                 {
                     XmlElement newElemParam = instanceDeviceXMLDoc.CreateElement("parameter");
                     attribute = instanceDeviceXMLDoc.CreateAttribute("id");
-                    attribute2 = instanceDeviceXMLDoc.CreateAttribute("value");
+                    valueAttribute = instanceDeviceXMLDoc.CreateAttribute("value");
 
-                    IAttribute attribute3 = parameter.GetAttribute(MNEMO_ATT_NAME);
+                    IAttribute parameterAttribute = parameter.GetAttribute(MNEMO_ATT_NAME);
                     // When Mnemo or Value is missing, the attribute is still written, but with an
                     // empty value.
-                    if (attribute3 != null)
-                        attribute.Value = attribute3.AsString();
+                    if (parameterAttribute != null)
+                        attribute.Value = parameterAttribute.AsString();
 
-                    attribute3 = parameter.GetAttribute(VALUE_ATT_NAME);
-                    if (attribute3 != null)
-                        attribute2.Value = attribute3.AsString();
+                    parameterAttribute = parameter.GetAttribute(VALUE_ATT_NAME);
+                    if (parameterAttribute != null)
+                        valueAttribute.Value = parameterAttribute.AsString();
 
                     newElemParam.Attributes.Append(attribute);
-                    newElemParam.Attributes.Append(attribute2);
+                    newElemParam.Attributes.Append(valueAttribute);
 
                     newElem.AppendChild(newElemParam);
                 }

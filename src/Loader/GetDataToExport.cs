@@ -63,7 +63,7 @@ namespace ATV71SystemCommonServices.Loader
         #endregion
 
         
-        public GetDataToExport(SysDev.IDeviceBrick serviceOwner) : base(SERVICE_ID, (IServiceOwner)serviceOwner)
+        public GetDataToExport(SysDev.IDeviceBrick serviceOwner) : base(SERVICE_ID, serviceOwner)
         {
             systemDevice = serviceOwner;
         }
@@ -118,9 +118,9 @@ namespace ATV71SystemCommonServices.Loader
                 pmDataSource.SetActiveConfiguration(c);
             
                 // Get File Content
-                foreach (string t in filenames)
+                foreach (string exportedFileName in filenames)
                 {
-                    string fileName = t;
+                    string fileName = exportedFileName;
                     if (fileName == _UmasDisplayName)
                     {
                         // The per-configuration UMAS file is read, but it is stored under the
@@ -133,7 +133,7 @@ namespace ATV71SystemCommonServices.Loader
                     {
                         byte[] filecontent = model.GetFileContent(fileName, _ConfigFilesVersion);
                         string filecontentString = SysDevSystem.HexaTool.ByteArrayToHexaString(filecontent);
-                        configWrapper.ConfigFiles.Add(t, filecontentString);
+                        configWrapper.ConfigFiles.Add(exportedFileName, filecontentString);
                     }
                 }
 

@@ -177,9 +177,8 @@ namespace ATV71SystemCommonServices.Loader
                         string asciiPath = configFile.Key;
 
                         // special try for UMAS files
-                        string umasDisplayPath = _UmasDisplayName;
                         // on se refere au format d'identification PS2 pour y adapter les fichiers UMAS
-                        if (asciiPath == umasDisplayPath)
+                        if (asciiPath == _UmasDisplayName)
                         {
                             //=> Umas
                             asciiPath = String.Format(_UmasDisplayNameForPM, ePs2Config);
