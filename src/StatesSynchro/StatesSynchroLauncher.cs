@@ -97,7 +97,7 @@ namespace ATV71SystemCommonServices.StatesSynchro {
         /// <summary>
         /// Default value of wait Time.
         /// </summary>
-        private const int _WaiTime = 500;
+        private const int _DefaultWaitTime = 500;
 
         #endregion
 
@@ -174,7 +174,7 @@ namespace ATV71SystemCommonServices.StatesSynchro {
                 // else ignore
             }
             if (!isWaitTimeGiven) {
-                this.ChangeWaitTime(_WaiTime);
+                this.ChangeWaitTime(_DefaultWaitTime);
             }
 
             // Set before the first step so each sub-service's first run receives true. DoOneStep
