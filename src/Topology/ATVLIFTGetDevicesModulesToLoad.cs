@@ -100,7 +100,7 @@ namespace ATV71SystemCommonServices.Topology
             /// Defaults to "NO" (expert). Entries built with two arguments therefore match only a
             /// card identified in expert mode.
             /// </summary>
-            public string standardMode = "NO";
+            public string standardMode = EXPERT_MODE;
 
             public topologyPair(string topo, string cardType)
             {
@@ -137,17 +137,17 @@ namespace ATV71SystemCommonServices.Topology
             new topologyPair("RsxDtm.OB.PLC.v1", "71"),
             new topologyPair("RsxDtm.OB.ProfibusDP.v1", "15"),
             new topologyPair("RsxDtm.OB.UnitelWay.v1", "11"),
-            new topologyPair("RsxDtm.OB.CCLink.v1.Standard", "21", "YES"),
-            new topologyPair("RsxDtm.OB.DeviceNet.v1.Standard", "18", "YES"),
-            new topologyPair("RsxDtm.OB.Ethernet.v1.Standard", "16", "YES"),
-            new topologyPair("RsxDtm.OB.EthernetIP.v1.Standard", "20", "YES"),
-            new topologyPair("RsxDtm.OB.FIPIO301.v1.Standard", "1010", "YES"),
-            new topologyPair("RsxDtm.OB.FIPIO311.v1.Standard", "10", "YES"),
-            new topologyPair("RsxDtm.OB.InterbusS.v1.Standard", "14", "YES"),
-            new topologyPair("RsxDtm.OB.ModbusPlus.v1.Standard", "12", "YES"),
-            new topologyPair("RsxDtm.OB.PLC.v1.Standard", "71", "YES"),
-            new topologyPair("RsxDtm.OB.ProfibusDP.v1.Standard", "15", "YES"),
-            new topologyPair("RsxDtm.OB.UnitelWay.v1.Standard", "11", "YES"),
+            new topologyPair("RsxDtm.OB.CCLink.v1.Standard", "21", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.DeviceNet.v1.Standard", "18", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.Ethernet.v1.Standard", "16", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.EthernetIP.v1.Standard", "20", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.FIPIO301.v1.Standard", "1010", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.FIPIO311.v1.Standard", "10", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.InterbusS.v1.Standard", "14", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.ModbusPlus.v1.Standard", "12", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.PLC.v1.Standard", "71", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.ProfibusDP.v1.Standard", "15", STANDARD_MODE),
+            new topologyPair("RsxDtm.OB.UnitelWay.v1.Standard", "11", STANDARD_MODE),
         };
 
         private const string OptionBoardPathId = @"RsxOB{0}";
